@@ -84,7 +84,7 @@ namespace PritaTor
             CryptoStream objCryptoStream = new CryptoStream(objMemoryStream, objICryptoTransform, CryptoStreamMode.Read);
 
             byte[] bytDecryptedBytes = new byte[bytEncryptedTransactionRcds.Length];
-            int decryptedByteCount = objCryptoStream.Read(bytDecryptedBytes, 0, bytDecryptedBytes.Length);
+            int decryptedByteCount = objCryptoStream.ReadAtLeast(bytDecryptedBytes, bytDecryptedBytes.Length, false);
 
             objMemoryStream.Close();
             objCryptoStream.Close();
