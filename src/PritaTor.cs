@@ -18,8 +18,6 @@ namespace PritaTor
 
         public string ProduceClearedTransactionRcds(string strConfigXmlFile)
         {
-            string sInputFileReadString = System.IO.File.ReadAllText(strConfigXmlFile);
-
             XmlDocument xmlEvlevexFileLoaderDetails = new XmlDocument();
 
             xmlEvlevexFileLoaderDetails.Load(strConfigXmlFile);
